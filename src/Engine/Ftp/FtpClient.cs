@@ -25,6 +25,10 @@ namespace Cappuccino.Engine.Ftp
 		
 		protected string _message=null;
 		protected string _reply=null;
+		/// <summary>
+		/// Received on the control socket and not read yet: the replies after the current one.
+		/// </summary>
+		protected string _received="";
 		protected Socket _clientSocket=null;
 		/// <summary>
 		/// Size of every receive and send buffer, and of the reply buffer.
@@ -123,8 +127,8 @@ namespace Cappuccino.Engine.Ftp
             // read in block by block
             byte[] buffer = new byte[_blockSize];
             int read;
-            // Reading stops on the first receive shorter than the buffer, so a listing that
-            // arrives in smaller pieces can be cut short.
+            // Reading continues until the server closes the data connection, seen as a receive of
+            // 0 bytes.
             do
             {
                 read = socketControl.Receive(
@@ -133,7 +137,7 @@ namespace Cappuccino.Engine.Ftp
                     System.Net.Sockets.SocketFlags.None);
 
                 _message += _encoding.GetString(buffer, 0, read);
-            } while (read >= buffer.Length);
+            } while (read > 0);
 
             // Split only on '\n', so entries keep any trailing '\r' and the last element is empty
             // when the listing ends in a newline.
@@ -197,6 +201,7 @@ namespace Cappuccino.Engine.Ftp
         public void Login()
         {
             _clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            _received = "";
 
             IPHostEntry host = Dns.GetHostEntry(_connectionInfo.Host);
             // Only the first resolved address is tried, and the socket is IPv4 only, so a host
@@ -309,10 +314,9 @@ namespace Cappuccino.Engine.Ftp
                 st.Close();
             }
 
-            // Without resume the file is written from the start but not truncated, so an older
-            // longer file keeps its old tail.
+            // Without resume the file is emptied first, so an older longer file keeps no old tail.
             FileStream output = new
-                FileStream(localFileName, FileMode.Open);
+                FileStream(localFileName, resume ? FileMode.Open : FileMode.Truncate);
             // The data connection is opened before REST and RETR, as passive mode requires.
             Socket socketData = CreateDataSocket();
             long offset = 0;
@@ -355,9 +359,9 @@ namespace Cappuccino.Engine.Ftp
                 this.UploadStarted(this, remoteFileName, localFileName);
             }
 
-            // The running total starts at -1, so after reading 4096 bytes then 100 bytes the
-            // events report totals -1 and 4095, one behind; file length is always reported as -1.
-            long totalBytes = -1;
+            // Each event reports the total received before its chunk, so after reading 4096 bytes
+            // then 100 bytes the events report totals 0 and 4096; file length is always -1.
+            long totalBytes = 0;
             long fileLength = -1;
             int read = -1;
             // read in block by block
@@ -555,7 +559,7 @@ namespace Cappuccino.Engine.Ftp
         public void Mkdir(string dirName)
         {
             SendCommand("MKD " + dirName);
-            if (_retValue != FtpStatusCode.FileActionOK)
+            if (_retValue != FtpStatusCode.PathnameCreated)
             {
                 throw new IOException(_reply.Substring(4));
             }
@@ -661,26 +665,20 @@ namespace Cappuccino.Engine.Ftp
         {
             byte[] buffer = new byte[_blockSize];
 
-            int read;
-            do
+            int read = -1;
+            // Receives only until a complete line is held or the server closes; what follows the
+            // line is kept for the next read, so replies that arrive together are each read in
+            // their turn.
+            while (read != 0 && _received.IndexOf('\n') < 0)
             {
                 read = _clientSocket.Receive(buffer, buffer.Length, 0);
 
-                _message += _encoding.GetString(buffer, 0, read);
-            } while (read >= buffer.Length);
-
-            string[] result = _message.Split('\n');
-
-            // When the buffer ends in "\r\n" the last split element is empty, so the line before
-            // it is the last full reply line.
-            if (_message.Length > 2)
-            {
-                _message = result[result.Length - 2];
+                _received += _encoding.GetString(buffer, 0, read);
             }
-            else
-            {
-                _message = result[0];
-            }
+
+            int end = _received.IndexOf('\n');
+            _message = _received.Substring(0, end);
+            _received = _received.Substring(end + 1);
             // A space in the fourth column marks the last line of a reply; a '-' there marks a
             // multi-line reply, so reading goes on; a line under four characters throws.
             if (!_message.Substring(3, 1).Equals(" "))

@@ -18,9 +18,12 @@ namespace Cappuccino.Engine.Tasks
                 foreach (string file in fileNames)
                 {
                     // Each file is passed as one quoted argument so paths with spaces stay whole;
-                    // the program is started and not waited for, so IsWaitForExit has no effect
-                    // here.
-                    Process.Start(Executable, "\"" + file + "\"");
+                    // with IsWaitForExit the program must exit before the next file is opened.
+                    Process process = Process.Start(Executable, "\"" + file + "\"");
+                    if (this.IsWaitForExit && process != null)
+                    {
+                        process.WaitForExit();
+                    }
                 }
             }
             catch (Exception ex)
