@@ -6,7 +6,7 @@ namespace Cappuccino.Engine.Tasks
     /// Marks a task type that the user can add, with its display name and the path of its icon,
     /// relative to the program's folder.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    [AttributeUsage(AttributeTargets.Class)]
     public class TaskSettingsAttribute : Attribute
     {
         public string Name { get; private set; }
