@@ -91,6 +91,16 @@ namespace Cappuccino.Tests
             Assert.Equal("hi", File.ReadAllText(Path.Combine(this._server.Root, "up.txt")));
             Assert.Contains("up.txt", client.GetFileList("").Select(name => name.TrimEnd('\r')));
             Assert.Equal(2, client.GetFileSize("up.txt"));
+            // A long listing arrives in several pieces, each under a large buffer.
+            Directory.CreateDirectory(Path.Combine(this._server.Root, "many"));
+            for (int i = 0; i < 2000; i++)
+            {
+                File.WriteAllText(Path.Combine(this._server.Root, "many", new string('a', 200) + i), "");
+            }
+            client.BlockSize = 1 << 20;
+            Assert.Equal(2001, client.GetFileList("many").Length);
+            client.BlockSize = 4096;
+            Directory.Delete(Path.Combine(this._server.Root, "many"), true);
 
             long received = 0;
             client.DownloadedChunk += delegate(FtpClient sender, int bytes, long total, long length) { received = total + bytes; };
@@ -127,6 +137,12 @@ namespace Cappuccino.Tests
 
             FtpClient client = this._server.Client("secret");
             client.Login();
+            string local = Path.Combine(this._local, "kept.txt");
+            File.WriteAllText(local, "kept");
+            Assert.Throws<IOException>(() => client.Download("missing.txt", local));
+            // A refused download leaves the local file whole and free to open again.
+            File.Open(local, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+            Assert.Equal("kept", File.ReadAllText(local));
             Assert.Throws<IOException>(() => client.DeleteRemoteFile("missing.txt"));
             client.Close();
         }

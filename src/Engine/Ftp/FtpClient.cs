@@ -119,6 +119,7 @@ namespace Cappuccino.Engine.Ftp
             SendCommand("NLST " + mask);
             if (!(_retValue == FtpStatusCode.OpeningData || _retValue == FtpStatusCode.DataAlreadyOpen))
             {
+                socketControl.Close();
                 throw new IOException(_reply.Substring(4));
             }
 
@@ -214,6 +215,7 @@ namespace Cappuccino.Engine.Ftp
             }
             catch (Exception exc)
             {
+                Cleanup();
                 throw new IOException("Couldn't connect to remote server", exc);
             }
 
@@ -314,9 +316,10 @@ namespace Cappuccino.Engine.Ftp
                 st.Close();
             }
 
-            // Without resume the file is emptied first, so an older longer file keeps no old tail.
+            // Without resume the file is written from the start and cut where the data ends, so an
+            // older longer file keeps no old tail and a refused download leaves it whole.
             FileStream output = new
-                FileStream(localFileName, resume ? FileMode.Open : FileMode.Truncate);
+                FileStream(localFileName, FileMode.Open);
             // The data connection is opened before REST and RETR, as passive mode requires.
             Socket socketData = CreateDataSocket();
             long offset = 0;
@@ -350,6 +353,8 @@ namespace Cappuccino.Engine.Ftp
 
             if (!(_retValue == FtpStatusCode.OpeningData || _retValue == FtpStatusCode.DataAlreadyOpen))
             {
+                output.Close();
+                socketData.Close();
                 throw new IOException(_reply.Substring(4));
             }
 
@@ -375,6 +380,7 @@ namespace Cappuccino.Engine.Ftp
                 FireDownload(read, totalBytes, fileLength);
                 totalBytes += read;
             } while (read > 0);
+            output.SetLength(output.Position);
             output.Close();
 
 
@@ -448,6 +454,7 @@ namespace Cappuccino.Engine.Ftp
 
             if (!(_retValue == FtpStatusCode.DataAlreadyOpen || _retValue == FtpStatusCode.OpeningData))
             {
+                socketData.Close();
                 throw new IOException(_reply.Substring(4));
             }
 
@@ -776,6 +783,7 @@ namespace Cappuccino.Engine.Ftp
             }
             catch
             {
+                socketData.Close();
                 throw new IOException("Can't connect to remote server");
             }
 
