@@ -112,14 +112,14 @@ namespace Cappuccino.Engine.Ftp
 		/// </summary>
         public string[] GetFileList(string mask)
         {
-            Socket socketControl;
+            Socket socketData;
             // The passive data connection must be opened before NLST so the server has somewhere
             // to send the listing.
-            socketControl = CreateDataSocket();
+            socketData = CreateDataSocket();
             SendCommand("NLST " + mask);
             if (!(_retValue == FtpStatusCode.OpeningData || _retValue == FtpStatusCode.DataAlreadyOpen))
             {
-                socketControl.Close();
+                socketData.Close();
                 throw new IOException(_reply.Substring(4));
             }
 
@@ -132,7 +132,7 @@ namespace Cappuccino.Engine.Ftp
             // 0 bytes.
             do
             {
-                read = socketControl.Receive(
+                read = socketData.Receive(
                     buffer,
                     buffer.Length,
                     System.Net.Sockets.SocketFlags.None);
@@ -143,7 +143,7 @@ namespace Cappuccino.Engine.Ftp
             // Split only on '\n', so entries keep any trailing '\r' and the last element is empty
             // when the listing ends in a newline.
             string[] result = _message.Split('\n');
-            socketControl.Close();
+            socketData.Close();
             // The final 226 reply arrives on the control socket only after the data socket is
             // closed.
             ReadReply();
