@@ -678,7 +678,7 @@ namespace Cappuccino.Engine.Ftp
             // their turn.
             while (read != 0 && _received.IndexOf('\n') < 0)
             {
-                read = _clientSocket.Receive(buffer, buffer.Length, 0);
+                read = _clientSocket.Receive(buffer, buffer.Length, SocketFlags.None);
 
                 _received += _encoding.GetString(buffer, 0, read);
             }
@@ -710,7 +710,7 @@ namespace Cappuccino.Engine.Ftp
 
             // Every command ends in CRLF as FTP requires.
             Byte[] cmdBytes = _encoding.GetBytes((command + "\r\n").ToCharArray());
-            _clientSocket.Send(cmdBytes, cmdBytes.Length, 0);
+            _clientSocket.Send(cmdBytes, cmdBytes.Length, SocketFlags.None);
             // Every command waits for its reply, so _retValue and _reply always describe the last
             // command.
             ReadReply();
