@@ -709,7 +709,7 @@ namespace Cappuccino.Engine.Ftp
 
 
             // Every command ends in CRLF as FTP requires.
-            Byte[] cmdBytes = _encoding.GetBytes((command + "\r\n").ToCharArray());
+            Byte[] cmdBytes = _encoding.GetBytes(command + "\r\n");
             _clientSocket.Send(cmdBytes, cmdBytes.Length, SocketFlags.None);
             // Every command waits for its reply, so _retValue and _reply always describe the last
             // command.
@@ -742,7 +742,7 @@ namespace Cappuccino.Engine.Ftp
             for (int i = 0; i < len && partCount <= 6; i++)
             {
 
-                char ch = char.Parse(ipData.Substring(i, 1));
+                char ch = ipData[i];
                 if (char.IsDigit(ch))
                     buf += ch;
                 else if (ch != ',')
