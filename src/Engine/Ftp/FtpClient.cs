@@ -276,7 +276,7 @@ namespace Cappuccino.Engine.Ftp
         }
 
         /// <summary>
-        /// Download remote file  with resume
+        /// Download remote file
         /// </summary>
         /// <param name="remoteFileName">Remote file name</param>
         /// <param name="localFileName">
