@@ -312,8 +312,7 @@ namespace Cappuccino.Engine.Ftp
             // existing file.
             if (!File.Exists(localFileName))
             {
-                Stream st = File.Create(localFileName);
-                st.Close();
+                File.Create(localFileName).Close();
             }
 
             // Without resume the file is written from the start and cut where the data ends, so an
